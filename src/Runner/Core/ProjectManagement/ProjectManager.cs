@@ -31,18 +31,18 @@ namespace Runner.Core.ProjectManagement
         /// Throws if the path is empty or missing, or if the project lists no targets, variants or
         /// platforms; the stream is closed on both success and failure.
         /// </summary>
-        public ProjectInfo Read(string file)
+        public BelreNor.TestFixtures.ProjectInfo Read(string file)
         {
             if (string.IsNullOrEmpty(file))
                 throw new ArgumentException("file passed null.");
             if (!_file.Exists(file))
                 throw new ArgumentException("File '" + file + "' does not exists.");
-            ProjectInfo projectInfo = null;
+            BelreNor.TestFixtures.ProjectInfo projectInfo = null;
             IFileStream fileStream = null;
             try
             {
                 fileStream = _file.Open(file, FileMode.Open);
-                projectInfo = (ProjectInfo)_xmlSerializer.Deserialize(fileStream);
+                projectInfo = (BelreNor.TestFixtures.ProjectInfo)_xmlSerializer.Deserialize(fileStream);
                 if (projectInfo.Targets == null || projectInfo.Targets.Length == 0)
                     throw new InvalidOperationException("No targets defined.");
                 if (projectInfo.Variants == null || projectInfo.Variants.Length == 0)
@@ -84,7 +84,7 @@ namespace Runner.Core.ProjectManagement
         /// <summary>
         /// Repeats the Read checks because the ProjectInfo may come from somewhere other than Read.
         /// </summary>
-        public TestSuite CreateMasterSuite(ProjectInfo projectInfo)
+        public TestSuite CreateMasterSuite(BelreNor.TestFixtures.ProjectInfo projectInfo)
         {
             if (projectInfo == null)
                 throw new ArgumentException("projectInfo passed null.");
@@ -128,7 +128,7 @@ namespace Runner.Core.ProjectManagement
         /// Order matters: common names are found before they are removed from both lists, so each
         /// test appears exactly once as ghost-only, simulator-only or both.
         /// </summary>
-        private void CreateTestImages(ProjectInfo projectInfo, TargetInfo target, List<Test> tests)
+        private void CreateTestImages(BelreNor.TestFixtures.ProjectInfo projectInfo, TargetInfo target, List<Test> tests)
         {
             // The simulator runner is null when the target has no CPU or make, which leaves the
             // native list empty and every test ghost-only.
@@ -143,19 +143,19 @@ namespace Runner.Core.ProjectManagement
             CreateTestImagesForCommons(projectInfo, tests, target, ghostRunner, simulatorRunner, commonExes);
         }
 
-        private void CreateTestImagesForCommons(ProjectInfo projectInfo, List<Test> tests, TargetInfo target, IPlatformRunner ghostRunner, ISimulatorRunner simulatorRunner, List<string> commonExes)
+        private void CreateTestImagesForCommons(BelreNor.TestFixtures.ProjectInfo projectInfo, List<Test> tests, TargetInfo target, IPlatformRunner ghostRunner, ISimulatorRunner simulatorRunner, List<string> commonExes)
         {
             foreach (string commonExe in commonExes)
                 tests.Add(CreateTest(projectInfo.Name, target, ghostRunner, simulatorRunner, commonExe));
         }
 
-        private void CreateTestImagesForNatives(ProjectInfo projectInfo, List<Test> tests, TargetInfo target, ISimulatorRunner simulatorRunner, List<string> natives)
+        private void CreateTestImagesForNatives(BelreNor.TestFixtures.ProjectInfo projectInfo, List<Test> tests, TargetInfo target, ISimulatorRunner simulatorRunner, List<string> natives)
         {
             foreach (string commonExe in natives)
                 tests.Add(CreateTest(projectInfo.Name, target, null, simulatorRunner, commonExe));
         }
 
-        private void CreateTestImagesForGhosts(ProjectInfo projectInfo, List<Test> tests, TargetInfo target, IPlatformRunner ghostRunner, List<string> ghosts)
+        private void CreateTestImagesForGhosts(BelreNor.TestFixtures.ProjectInfo projectInfo, List<Test> tests, TargetInfo target, IPlatformRunner ghostRunner, List<string> ghosts)
         {
             foreach (string commonExe in ghosts)
                 tests.Add(CreateTest(projectInfo.Name, target, ghostRunner, null, commonExe));
@@ -338,7 +338,7 @@ namespace Runner.Core.ProjectManagement
             if (relativePath.EndsWith(fileNameAlone))
                 relativePath = relativePath.Substring(0, relativePath.Length - fileNameAlone.Length);
             relativePath = System.IO.Path.Combine(relativePath, fileNameAlone);
-            relativePath = relativePath.Trim(Test.NameSpaceSeperator);
+            relativePath = relativePath.Replace(System.IO.Path.DirectorySeparatorChar, Test.NameSpaceSeperator).Trim(Test.NameSpaceSeperator);
             return relativePath;
         }
     }

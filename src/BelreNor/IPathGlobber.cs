@@ -1,0 +1,8 @@
+namespace BelreNor
+{
+    public interface IPathGlobber
+    {
+        string[] ResolvePaths(string[] paths, string root);
+        bool ContainsGlob(string path);
+    }
+}

@@ -1,0 +1,9 @@
+using SystemInterface.Diagnostics;
+
+namespace Runner.Core.PlatformRunners
+{
+    public interface IProcessSpawner
+    {
+        IProcess GetNewProcessInstance();
+    }
+}

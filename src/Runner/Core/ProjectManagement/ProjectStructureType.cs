@@ -1,0 +1,11 @@
+namespace Runner.Core.ProjectManagement
+{
+    public enum ProjectStructureType
+    {
+        Project,
+        Variant,
+        Namespace,
+        Test,
+        TestCase
+    }
+}
