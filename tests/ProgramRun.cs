@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Ninject;
@@ -51,7 +52,8 @@ namespace Runner.Tests
     }
 
     /// <summary>
-    /// A temporary project "Demo" with one target "Host" whose tests are shell scripts.
+    /// A temporary project "Demo": target "Host" (Debug, PC) has its tests below tests/, target
+    /// "Pic" (Release, PIC32, run on the MDB stand-in) below pic/. Tests are shell scripts.
     /// </summary>
     internal class Workspace : IDisposable
     {
@@ -63,25 +65,41 @@ namespace Runner.Tests
             Directory.CreateDirectory(Path.Combine(Root, "tests"));
         }
 
-        public string Project(int ghostTimeout = 5000)
+        public string Project(int ghostTimeout = 5000, int simulatorTimeout = 5000)
         {
             var path = Path.Combine(Root, "project.xml");
             File.WriteAllText(path,
                 "<ProjectInfo><Name>Demo</Name><Targets><TargetInfo><Name>Host</Name><Variant>Debug</Variant>" +
                 "<Platform>PC</Platform><TestsRootPath>$(ProjectFileRoot)tests</TestsRootPath>" +
-                "<GhostTimeoutPeriod>" + ghostTimeout + "</GhostTimeoutPeriod></TargetInfo></Targets>" +
-                "<Variants><VariantInfo><Name>Debug</Name></VariantInfo></Variants>" +
-                "<Platforms><string>PC</string></Platforms></ProjectInfo>");
+                "<GhostTimeoutPeriod>" + ghostTimeout + "</GhostTimeoutPeriod></TargetInfo>" +
+                "<TargetInfo><Name>Pic</Name><Variant>Release</Variant><Platform>PIC32</Platform>" +
+                "<CPU>PIC32MX795F512L</CPU><CPUMake>MCHP</CPUMake><TestsRootPath>$(ProjectFileRoot)pic</TestsRootPath>" +
+                "<GhostTimeoutPeriod>" + ghostTimeout + "</GhostTimeoutPeriod>" +
+                "<SimulatorTimeoutPeriod>" + simulatorTimeout + "</SimulatorTimeoutPeriod></TargetInfo></Targets>" +
+                "<Variants><VariantInfo><Name>Debug</Name></VariantInfo><VariantInfo><Name>Release</Name></VariantInfo></Variants>" +
+                "<Platforms><string>PC</string><string>PIC32</string></Platforms>" +
+                "<PossibleToolPaths><string>" + MdbFolder() + "</string></PossibleToolPaths></ProjectInfo>");
             return path;
         }
 
         /// <summary>
-        /// Writes an executable script below tests/ that prints the given Unity lines, then runs
-        /// the given shell line.
+        /// The checkout's stubs/mdb, found above the test assembly.
+        /// </summary>
+        private static string MdbFolder()
+        {
+            var folder = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "stubs", "mdb", "mdb.bat")))
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            return Path.Combine(folder, "stubs", "mdb");
+        }
+
+        /// <summary>
+        /// Writes an executable script, its path relative to the workspace, that prints the given
+        /// Unity lines, then runs the given shell line.
         /// </summary>
         public void Test(string relativePath, string[] unityLines, string then = "")
         {
-            var path = Path.Combine(Root, "tests", relativePath);
+            var path = Path.Combine(Root, relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, "#!/bin/sh\nprintf '%s\\n' '" + string.Join("' '", unityLines) + "'\n" + then + "\n");
             File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
@@ -89,7 +107,18 @@ namespace Runner.Tests
 
         public void Write(string relativePath, string content)
         {
-            File.WriteAllText(Path.Combine(Root, "tests", relativePath), content);
+            File.WriteAllText(Path.Combine(Root, relativePath), content);
+        }
+
+        /// <summary>
+        /// Unity lines as a simulator build prints them over its UART, between the markers.
+        /// </summary>
+        public static string[] OverUart(params string[] unityLines)
+        {
+            var lines = new List<string> { "{{{{!@#$" };
+            lines.AddRange(unityLines);
+            lines.Add("$#@!}}");
+            return lines.ToArray();
         }
 
         public void Dispose()

@@ -331,7 +331,7 @@ namespace Runner.Core
 						{
 							string testcaseWithNamespace = testNamespace + Test.NameSpaceSeperator.ToString() + testcase.ToLower();
 
-							if (testcaseWithNamespace.StartsWith(filter_string))
+							if (is_this_a_match(filter_string, testcaseWithNamespace, fullyResolvedScopeProvided))
 							{
 								testsFound.Add(test);
 								break;
