@@ -54,8 +54,9 @@ namespace BelreNor
 
                 if (!filename.StartsWith(root)) continue;
 
-                // The root is stripped so the glob matches against the path relative to it.
-                if (root != string.Empty)   filename = filename.Replace(root, "").Replace(@"\\", @"\");
+                // The root is stripped from the start so the glob matches against the path relative
+                // to it.
+                if (root != string.Empty)   filename = filename.Substring(root.Length).Replace(@"\\", @"\");
                 filename                = Path.GetDirectoryName     (filename) + @"\" + 
                                           Path.GetFileNameWithoutExtension(filename);
                 filename                = filename.Trim(@"\"[0]).ToLower();
@@ -86,9 +87,8 @@ namespace BelreNor
                 }
                 else
                 {
-                    // Extension comparison uses the original file, which keeps its case, against
-                    // the lower-cased glob extension.
-                    if (!string.IsNullOrEmpty(extension)) if (Path.GetExtension(file) != extension) continue;
+                    // Extension comparison ignores case, as the lower-cased glob extension does.
+                    if (!string.IsNullOrEmpty(extension)) if (Path.GetExtension(file).ToLower() != extension) continue;
 
                          if (match_containing && filename.Contains(lookFor))    Files.Add(file);
                     else if (starsAtBeginning && filename.EndsWith(lookFor))    Files.Add(file);

@@ -65,9 +65,9 @@ namespace BelreNor
                             var match_containing        = ends_with && starts_with;
                             var lookFor                 = glob.Trim('*', '\\');
                             foreach (var option in options)
-                                if      (match_containing   && Path.GetFileNameWithoutExtension(option).ToLower().Contains(lookFor.ToLower())) expanded_dir.Add(option);
+                                if      (match_containing   && Path.GetFileName(option).ToLower().Contains(lookFor.ToLower())) expanded_dir.Add(option);
                                 else if (starts_with        && option.ToLower().EndsWith(lookFor.ToLower()))                                expanded_dir.Add(option);
-                                else if (ends_with          && Path.GetFileNameWithoutExtension(option).ToLower().StartsWith(lookFor.ToLower())) expanded_dir.Add(option);
+                                else if (ends_with          && Path.GetFileName(option).ToLower().StartsWith(lookFor.ToLower())) expanded_dir.Add(option);
                         }
                     }
                 }
