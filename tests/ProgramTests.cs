@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -78,6 +79,21 @@ namespace Runner.Tests
             }
         }
 
+        [Fact]
+        public void ATestsRootWithASeparatorAfterTheTagStaysInTheProjectFolder()
+        {
+            using (var workspace = new Workspace())
+            {
+                workspace.Test("tests/test_a.exe", Workspace.Passing);
+                var project = workspace.Project();
+                File.WriteAllText(project, File.ReadAllText(project).Replace("$(ProjectFileRoot)tests", "$(ProjectFileRoot)/tests"));
+
+                var run = ProgramRun.Start(project, "--target=Host");
+
+                Assert.Equal(".", run.Marks);
+            }
+        }
+
         /// <summary>
         /// Marks: test_a passes (.), sub/test_b fails (F), the Pic target's test_c has an ignored
         /// case (i); test_a's executable is older than the others.
@@ -110,25 +126,37 @@ namespace Runner.Tests
             }
         }
 
+        /// <summary>
+        /// Runs under a culture that writes a decimal comma; su/ is a sibling of sub/ whose name is
+        /// a prefix of it.
+        /// </summary>
         [Fact]
         public void AnXmlReportNestsTheSuitesAndHasARowForEachExpectedCase()
         {
             using (var workspace = new Workspace())
             {
                 workspace.Test("tests/test_a.exe", Workspace.Passing);
-                workspace.Test("tests/sub/test_b.exe", Workspace.Failing);
+                workspace.Test("tests/sub/test_b.exe", Workspace.Failing, "sleep 0.2");
+                workspace.Test("tests/su/test_c.exe", Workspace.Passing);
                 workspace.Write("tests/sub/test_b.expectations", "test_parses:PASS\ntest_rounds:PASS\ntest_later:PASS\n");
                 var report = Path.Combine(workspace.Root, "report.xml");
 
-                ProgramRun.Start(workspace.Project(), "--xml_report=" + report);
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try { ProgramRun.Start(workspace.Project(), "--xml_report=" + report); }
+                finally { CultureInfo.CurrentCulture = culture; }
 
+                var times   = XDocument.Load(report).Descendants().Select(e => e.Attribute("time")).Where(t => t != null && t.Parent.Name != "test-results");
+                Assert.All(times, t => Assert.True(double.TryParse(t.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out _), t.Value));
                 var project = XDocument.Load(report).Root.Element("test-suite").Element("results").Element("test-suite");
                 var target  = Suites(project).Single();
                 Assert.Equal("Demo Host", project.Attribute("name").Value + " " + target.Attribute("name").Value);
                 var testA   = Suites(target).Single(s => s.Attribute("name").Value == "test_a");
                 var sub     = Suites(target).Single(s => s.Attribute("name").Value == "sub");
+                var su      = Suites(target).Single(s => s.Attribute("name").Value == "su");
                 var testB   = Suites(sub).Single();
-                Assert.Equal("Success Failure Failure", testA.Attribute("result").Value + " " + sub.Attribute("result").Value + " " + testB.Attribute("result").Value);
+                Assert.Equal("Success Failure Failure Success", testA.Attribute("result").Value + " " + sub.Attribute("result").Value + " " + testB.Attribute("result").Value + " " + su.Attribute("result").Value);
+                Assert.True(double.Parse(sub.Attribute("time").Value, CultureInfo.InvariantCulture) > double.Parse(su.Attribute("time").Value, CultureInfo.InvariantCulture));
                 var rows    = testB.Element("results").Elements("test-case").Select(c => c.Attribute("name").Value + "=" + c.Attribute("result").Value);
                 Assert.Equal(new[] { "Demo.Host.sub.test_b.[g] test_parses=Success", "Demo.Host.sub.test_b.[g] test_rounds=Failure", "Demo.Host.sub.test_b.[g] test_later=Ignored" }, rows);
 

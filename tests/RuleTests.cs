@@ -2,10 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using BelreNor;
+using BelreNor.Parsers;
 using BelreNor.TestFixtures;
 using Runner.Core;
+using Runner.Core.PlatformRunners;
 using Runner.Core.Suites;
 using Runner.Core.TestOutputParsers;
+using SystemWrapper.Diagnostics;
 using SystemWrapper.IO;
 using Xunit;
 
@@ -63,6 +66,70 @@ namespace Runner.Tests
             Assert.Null(runner.RunSuite(suite, new TestExecutionSettings()));
             Assert.Equal(1, completed);
             Assert.True(cancelled);
+        }
+
+        [Fact]
+        public void AStructureTakesARepeatedTestOnceAndAnEmptySuiteIsItsProject()
+        {
+            var generator = new Runner.Core.ProjectManagement.ProjectStructureGenerator();
+            var withCases = new Test { TestFullName = "test_x", NameSpace = @"Demo\Host\test_x", TestCases = new[] { "case_one" } };
+            var noCases   = new Test { TestFullName = "test_y", NameSpace = @"Demo\Host\test_y" };
+
+            var project   = generator.Create(new TestSuite { Tests = new[] { withCases, noCases, withCases, noCases } });
+            var empty     = generator.Create(new TestSuite { ProjectName = "Demo", Tests = new Test[0] });
+
+            Assert.Equal(new[] { "test_x", "test_y" }, project.Children.Single().Children.Select(c => c.Name));
+            Assert.Equal("case_one", project.Children.Single().Children[0].Children.Single().Name);
+            Assert.Equal("Demo " + Runner.Core.ProjectManagement.ProjectStructureType.Project, empty.Name + " " + empty.Type);
+        }
+
+        [Fact]
+        public void AnExpectedFailureWithNoMessageTakesAnyMessage()
+        {
+            using (var workspace = new Workspace())
+            {
+                workspace.Test("tests/test_e.exe", Workspace.Failing);
+                var test   = new Test
+                {
+                    GhostRunner           = new GhostPlatformRunner(new ProcessWrap()),
+                    TestFileGhostFullName = Path.Combine(workspace.Root, "tests", "test_e.exe"),
+                    GhostTimeoutPeriod    = 5000,
+                    Expectations          = new[] { new TestCaseExpectation { Name = "test_rounds", ExpectedResult = TestCaseResult.FAIL } }
+                };
+
+                var report = new TestRunner(new UnityTestOutputParser()).RunTest(test, new TestExecutionSettings { RunOnGhost = true });
+
+                Assert.Empty(report.GetCases(TestCaseStatus.Failed, null));
+                Assert.True(report.IndividualReports.Single().TestPassed);
+            }
+        }
+
+        [Fact]
+        public void CasesAreTakenByTagWhateverItsCase()
+        {
+            var ghost     = new TestReport("a.exe", new[] { new TestCaseReport("a.c", 5, "t", TestCaseStatus.Failed, "no") }, null, false) { Tag = "Ghost" };
+            var composite = new CompositeTestReport { IndividualReports = new[] { ghost } };
+
+            Assert.Single(composite.GetCases(TestCaseStatus.Failed, null));
+            Assert.Single(composite.GetCases(TestCaseStatus.Failed, "GHOST"));
+            Assert.Empty(composite.GetCases(TestCaseStatus.Failed, "simulator"));
+        }
+
+        [Fact]
+        public void ATimedOutEntryStandsOnlyForACaseThatNoEntryNames()
+        {
+            var report = new TestReport("a.exe")
+            {
+                TestCaseReports = new[]
+                {
+                    new TestCaseReport("a.c", 3, "t1", TestCaseStatus.Passed, null),
+                    new TestCaseReport("a.c", 3, "t1", TestCaseStatus.Timedout, "Timedout after 't1'"),
+                    new TestCaseReport("a.c", 9, "t3", TestCaseStatus.Passed, null)
+                }
+            };
+
+            Assert.Equal(TestCaseStatus.Timedout, report.FindTestCaseReport("t2").Status);
+            Assert.Equal(TestCaseStatus.Passed, report.FindTestCaseReport("t3").Status);
         }
 
         [Fact]

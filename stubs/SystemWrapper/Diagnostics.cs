@@ -21,6 +21,7 @@ namespace SystemInterface.Diagnostics
         void Kill(bool entireProcessTree);
         bool WaitForExit(int milliseconds);
         void WaitForExit();
+        void Dispose();
     }
 }
 
@@ -53,5 +54,6 @@ namespace SystemWrapper.Diagnostics
         public void Kill(bool entireProcessTree)        { _process.Kill(entireProcessTree); }
         public bool WaitForExit(int milliseconds)       { return _process.WaitForExit(milliseconds); }
         public void WaitForExit()                       { _process.WaitForExit(); }
+        public void Dispose()                           { _process.Dispose(); }
     }
 }

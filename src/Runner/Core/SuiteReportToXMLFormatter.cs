@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using BelreNor.Parsers;
 using Runner.Core.ProjectManagement;
@@ -159,9 +160,9 @@ namespace Runner.Core
                 {
                     // A structure child with no matching case report adds no XML row.
                     TestCaseReport caseReport = test_report.FindTestCaseReport(child.Name);                    
-                    // The time goes in with the current culture's format, so a decimal comma can
-                    // appear in this attribute.
-                    string nodeLabel = tab + string.Format("<test-case time=\"{0}\" ", timeTakenByEachTestCase);
+                    // The time goes in with a decimal point whatever the current culture, as the
+                    // en-US culture in the header says.
+                    string nodeLabel = tab + string.Format(CultureInfo.InvariantCulture, "<test-case time=\"{0}\" ", timeTakenByEachTestCase);
                     // Namespace separators become dots so that NUnit viewers show the tree, for
                     // example "A\B.[g] Case" becomes "A.B.[g] Case".
                     string testCaseName = (namespaceLabel + "." + label + child.Name).Replace(Test.NameSpaceSeperator, '.');
@@ -267,7 +268,7 @@ namespace Runner.Core
             bool success;
             GetStatusAndSuccessValues(suiteReport, namespaceLabel, out timeInSeconds, out result, out success);
             
-            string nodeStart = tab + string.Format("<test-suite time=\"{0}\" name=\"{1}\" asserts=\"0\" success=\"{2}\" result=\"{3}\" ", timeInSeconds,
+            string nodeStart = tab + string.Format(CultureInfo.InvariantCulture, "<test-suite time=\"{0}\" name=\"{1}\" asserts=\"0\" success=\"{2}\" result=\"{3}\" ", timeInSeconds,
                 projectStructure.Name, success, result);
             nodeStart += "executed=\"True\" ";
             string nodeType = projectStructure.Type == ProjectStructureType.Test ? "TestFixture" : "Namespace";
@@ -324,13 +325,13 @@ namespace Runner.Core
         /// <returns></returns>
         private static CompositeTestStatus GetStatusForThisScope(TestSuiteReport suiteReport, string namespaceLabel, out double timeInSeconds)
         {
-            // Takes the highest status by enum order among matching reports, so the worst outcome
-            // wins and the status can only degrade.
+            // Takes the highest status by enum order among the reports at or below this namespace,
+            // by whole segments, so the worst outcome wins and the status can only degrade.
             CompositeTestStatus status = CompositeTestStatus.Unknown;
             timeInSeconds = 0d;
          
             foreach (CompositeTestReport comp_report in suiteReport.Reports)
-                if (comp_report.NameSpace.StartsWith(namespaceLabel))
+                if ((comp_report.NameSpace + Test.NameSpaceSeperator).StartsWith(namespaceLabel + Test.NameSpaceSeperator))
                 {
                     timeInSeconds += comp_report.TimeConsumed.TotalSeconds;
                     if (comp_report.CompositeStatus > status)
@@ -352,8 +353,8 @@ namespace Runner.Core
             xmlReport.Add("<!--Test Cases marked [g] represent cases run on ghost-->");
             xmlReport.Add("<!--Test Cases marked [s] represent cases run on simulator-->");
             string node = "<test-results time=\"{0}\" ";
-            string guiInfo = string.Format(node, suiteReport.ExeuctionDateTimeStamp.ToString("HH:mm:ss"));
-            guiInfo += string.Format("date=\"{0}\" ", suiteReport.ExeuctionDateTimeStamp.ToString("yyyy-MM-dd"));
+            string guiInfo = string.Format(node, suiteReport.ExeuctionDateTimeStamp.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
+            guiInfo += string.Format("date=\"{0}\" ", suiteReport.ExeuctionDateTimeStamp.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             // Ignored count fills both ignored and not-run, failures include timeouts, and
             // inconclusive takes the unknown count.
             guiInfo += string.Format("invalid=\"0\" skipped=\"0\" ignored=\"{0}\" inconclusive=\"{1}\" not-run=\"{0}\" failures=\"{2}\" errors=\"{3}\" total=\"{4}\" ",
@@ -368,10 +369,10 @@ namespace Runner.Core
             double timeInSeconds;
             string result;
             bool success;
-            // The root uses only its own name as a prefix, so it sums time and worst status over
-            // every report under it.
+            // The root uses only its own name, so it sums time and worst status over every report
+            // under it.
             GetStatusAndSuccessValues(suiteReport, projectStructure.Name, out timeInSeconds, out result, out success);            
-            string nodeStart = "  " + string.Format("<test-suite time=\"{0}\" name=\"{1}\" asserts=\"0\" success=\"{2}\" result=\"{3}\" ", timeInSeconds,
+            string nodeStart = "  " + string.Format(CultureInfo.InvariantCulture, "<test-suite time=\"{0}\" name=\"{1}\" asserts=\"0\" success=\"{2}\" result=\"{3}\" ", timeInSeconds,
                 projectStructure.Name, success, result);
             nodeStart += "executed=\"True\" ";            
             nodeStart += "type=\"Assembly\">";

@@ -177,9 +177,8 @@ namespace Runner.Core
             }
             else //check message
             {
-                // An empty expected message accepts any failure message; a null one also gets this
-                // far.
-                if (case_expectation.ExpectedMessage != string.Empty)
+                // An empty or null expected message accepts any failure message.
+                if (!string.IsNullOrEmpty(case_expectation.ExpectedMessage))
                 {
                     // This branch needs ExpectedMessage to be non-empty, so a failure with no
                     // message never meets an expectation that names one.

@@ -23,6 +23,10 @@ namespace Runner.Core.PlatformRunners
         /// outside an active run.
         /// </summary>
         private bool _notAlreadyRunning = false;
+        /// <summary>
+        /// Guards the tool output, which the reader thread fills and RunTest copies on a timeout.
+        /// </summary>
+        private readonly object _outputLock = new object();
 
         public event EventHandler<ToolLogEventArgs> ToolLogEvent;
 
@@ -129,6 +133,9 @@ namespace Runner.Core.PlatformRunners
                     catch (NotSupportedException) { }
                     catch (InvalidOperationException) { }
                 }
+                // LoadTool starts a new process each time, so this one is let go.
+                _process.OutputDataReceived -= ProcessToolOutputWrapper;
+                _process.Dispose();
             }
             ToolLoaded = false;
         }
@@ -162,14 +169,15 @@ namespace Runner.Core.PlatformRunners
             else
             {
                 ExecutedProperly = false;
+                Timedout = true;
                 // On a timeout after the run started, whatever output arrived so far is
                 // snapshotted so partial output can still be parsed.
                 if (_TestDidRun)
-                {
-                    _CollectedTestOutputFromTool = new List<string>(_ToolOutput.Count);
-                    _CollectedTestOutputFromTool.AddRange(_ToolOutput);
-                    Timedout = true;
-                }
+                    lock (_outputLock)
+                    {
+                        _CollectedTestOutputFromTool = new List<string>(_ToolOutput.Count);
+                        _CollectedTestOutputFromTool.AddRange(_ToolOutput);
+                    }
             }
             // An empty array means the program never reported running.
             if (!_TestDidRun)
@@ -251,13 +259,13 @@ namespace Runner.Core.PlatformRunners
             InputStream.WriteLine("halt");
             InputStream.WriteLine("Set uart1io.uartioenabled true");
             InputStream.WriteLine("Set uart1io.output window");
-            // The frequency is sent in the largest whole unit. Example: 8000000 becomes "8" with
-            // "Mega", and 32000 becomes "32" with "Killo". Values below 1000 fall through
-            // unchanged, still labelled "Mega".
+            // The frequency is sent in the largest unit it is a whole number of, else in kilo.
+            // Example: 8000000 becomes "8" with "Mega", and 32000 or 1500000 becomes "32" or
+            // "1500" with "Killo". Values below 1000 fall through unchanged, still labelled "Mega".
             if (freq > 0)
             {
                 string strFreqUnits = "Mega";
-                if (freq >= 1000000)
+                if (freq >= 1000000 && freq % 1000000 == 0)
                     freq /= 1000000;
                 else if (freq >= 1000)
                 {
@@ -312,42 +320,44 @@ namespace Runner.Core.PlatformRunners
 
         public void ProcessToolOutput(string data)
         {
-            if (!String.IsNullOrEmpty(data))
-            {
-                OnToolOutputReceivedEvent(data);
-                if (data.ToLower().Contains("content/mplab/pluginboardsupport.xml"))
-                    _CommandCompleted = true;
-                else if ((data.ToLower().Contains(">running") || (data.ToLower().Contains("running")) && _ToolOutput[_ToolOutput.Count - 1] == ">") && !_notAlreadyRunning)
+            lock (_outputLock)
+                if (!String.IsNullOrEmpty(data))
                 {
-                    _ToolOutput = new List<string>();
-                    _notAlreadyRunning = true;
-                    _TestDidRun = true;
+                    OnToolOutputReceivedEvent(data);
+                    if (data.ToLower().Contains("content/mplab/pluginboardsupport.xml"))
+                        _CommandCompleted = true;
+                    else if ((data.ToLower().Contains(">running") || (data.ToLower().Contains("running")) && _ToolOutput[_ToolOutput.Count - 1] == ">") && !_notAlreadyRunning)
+                    {
+                        _ToolOutput = new List<string>();
+                        _notAlreadyRunning = true;
+                        _TestDidRun = true;
+                    }
+                    else if (data.ToLower().Contains("single breakpoint: @0x") && _notAlreadyRunning)
+                    {
+                        _CollectedTestOutputFromTool = new List<string>(_ToolOutput.Count);
+                        _CollectedTestOutputFromTool.AddRange(_ToolOutput);
+                        InputStream.WriteLine("halt");
+                        _notAlreadyRunning = false;
+                        _TestIsRunning = false;
+                    }
+                    // IMPORTANT: there is a bug in mdb uart printing handling which breaks a line into two parts when printing after 64 characters
+                    //            this means while parsing the result output, it will actually miss printing this break. the fix here is to
+                    //            detect if this has occurred and prepend the missing segment to the current line.
+                    data = CheckIfThisIsBrokenUARTFeed(data);
+                    _ToolOutput.Add(data);
                 }
-                else if (data.ToLower().Contains("single breakpoint: @0x") && _notAlreadyRunning)
-                {
-                    _CollectedTestOutputFromTool = new List<string>(_ToolOutput.Count);
-                    _CollectedTestOutputFromTool.AddRange(_ToolOutput);
-                    InputStream.WriteLine("halt");
-                    _notAlreadyRunning = false;
-                    _TestIsRunning = false;
-                }
-                // IMPORTANT: there is a bug in mdb uart printing handling which breaks a line into two parts when printing after 64 characters
-                //            this means while parsing the result output, it will actually miss printing this break. the fix here is to
-                //            detect if this has occurred and prepend the missing segment to the current line.
-                data = CheckIfThisIsBrokenUARTFeed(data);
-                _ToolOutput.Add(data);
-            }
         }
 
         /// <summary>
         /// Needs at least two lines already collected. A line starting with '&gt;' is joined to the
-        /// previous line without the '&gt;', and the previous entry is replaced.
+        /// previous line without the '&gt;', and the previous entry is replaced; a bare prompt
+        /// '&gt;' stays a line of its own.
         /// </summary>
         private string CheckIfThisIsBrokenUARTFeed(string data)
         {
             if (_ToolOutput.Count > 1)
             {
-                if (data[0] == '>')
+                if (data[0] == '>' && data.Length > 1)
                 {
                     int position = _ToolOutput.Count - 1;
                     data = data.Substring(1);

@@ -67,8 +67,7 @@ namespace Runner.Core.ProjectManagement
         }
         /// <summary>
         /// Only the first "$(ProjectFileRoot)" is removed. Example: "$(ProjectFileRoot)tests" with
-        /// tag "C:\proj" becomes "C:\proj\tests". If the remainder starts with a separator,
-        /// Path.Combine treats it as rooted and returns it without the tag.
+        /// tag "C:\proj" becomes "C:\proj\tests", and so does "$(ProjectFileRoot)\tests".
         /// </summary>
         private string ResolveTags(string value, string tagValue)
         {
@@ -77,7 +76,7 @@ namespace Runner.Core.ProjectManagement
             if (index > -1)
             {
                 string s = value.Remove(index, ProjectFileRoot.Length);
-                value = System.IO.Path.Combine(tagValue, s);
+                value = System.IO.Path.Combine(tagValue, s.TrimStart(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar));
             }
             return value;
         }
@@ -331,11 +330,11 @@ namespace Runner.Core.ProjectManagement
         /// </summary>
         private static string ExtractNamespaceFromFilePath(TargetInfo target, string fileName)
         {
-            // Replace removes every occurrence of the root path, not only the prefix.
-            string relativePath = fileName.Replace(target.TestsRootPath, "");
+            // Only the root path at the start is removed.
+            string relativePath = fileName.StartsWith(target.TestsRootPath) ? fileName.Substring(target.TestsRootPath.Length) : fileName;
             relativePath = System.IO.Path.GetDirectoryName(relativePath);
             string fileNameAlone = System.IO.Path.GetFileNameWithoutExtension(fileName);
-            if (relativePath.EndsWith(fileNameAlone))
+            if (System.IO.Path.GetFileName(relativePath) == fileNameAlone)
                 relativePath = relativePath.Substring(0, relativePath.Length - fileNameAlone.Length);
             relativePath = System.IO.Path.Combine(relativePath, fileNameAlone);
             relativePath = relativePath.Replace(System.IO.Path.DirectorySeparatorChar, Test.NameSpaceSeperator).Trim(Test.NameSpaceSeperator);

@@ -62,7 +62,8 @@ namespace Runner.Core.ProjectManagement
 
         /// <summary>
         /// Returns the first top-level node, so all tests are expected to share one project root.
-        /// Tests whose namespace has no separator produce a Test node at the top level instead.
+        /// Tests whose namespace has no separator produce a Test node at the top level instead; a
+        /// suite with no tests gives the project node.
         /// </summary>
         public ProjectStructure Create(TestSuite suite)
         {
@@ -71,7 +72,7 @@ namespace Runner.Core.ProjectManagement
 
             List<ProjectStructure> structureFromTopLevel = new List<ProjectStructure>();
 
-            if (suite.Tests != null)
+            if (suite.Tests != null && suite.Tests.Length > 0)
             {
                 foreach (var test in suite.Tests)
                 {
@@ -93,7 +94,6 @@ namespace Runner.Core.ProjectManagement
                 return new ProjectStructure() { Name = suite.ProjectName, Type = ProjectStructureType.Project };
             }
 
-            // Throws when Tests is an empty array, since the list then has no first element.
             return structureFromTopLevel[0];
         }
 
@@ -122,8 +122,9 @@ namespace Runner.Core.ProjectManagement
                     else
                     {
                         children = matchedNode.Children;
-                        // If every node matches down to a test with no case nodes, this index
-                        // throws ArgumentOutOfRangeException.
+                        // A chain that matches down to its last node is already in the structure.
+                        if (testNode.Children == null || testNode.Children.Count == 0)
+                            break;
                         testNode = testNode.Children[0];
                     }
                 }

@@ -104,43 +104,53 @@ namespace Runner.Core.Suites
             // Hooks are added before tools load so tool log events raised by the runner reach this
             // runner's subscribers.
             this.HookEventsToTestRunner();
-            this.LoadSimulatorTools(suite, settings);
-
-            foreach (var test in tests)
+            // A run or a tool load that throws still unloads the tools and removes the hooks.
+            try
             {
-                // Every cancellation path returns null instead of a partial report, after tools
-                // are unloaded and hooks removed.
-                if (OnTestExecutionStartedEvent(new SuiteStatusEventArgs(testSuiteReport.SuiteStatus, test)))
+                this.LoadSimulatorTools(suite, settings);
+
+                foreach (var test in tests)
                 {
-                    OnSuiteExecutionCancelledEvent(new SuiteStatusEventArgs(SuiteStatus.Cancelled));
-                    this.UnloadSimulatorTools(suite, settings);
-                    this.RemoveEventHooksFromTestRunner();
-                    return null;
+                    // Every cancellation path returns null instead of a partial report, after tools
+                    // are unloaded and hooks removed.
+                    if (OnTestExecutionStartedEvent(new SuiteStatusEventArgs(testSuiteReport.SuiteStatus, test)))
+                    {
+                        OnSuiteExecutionCancelledEvent(new SuiteStatusEventArgs(SuiteStatus.Cancelled));
+                        this.UnloadSimulatorTools(suite, settings);
+                        this.RemoveEventHooksFromTestRunner();
+                        return null;
+                    }
+
+                    //Actual Run
+                    CompositeTestReport report = _testRunner.RunTest(test, settings);
+
+                    testSuiteReport.StoreReport(report);
+
+                    if (OnTestExecutionCompletedEvent(
+                        new SuiteStatusEventArgs(testSuiteReport.SuiteStatus, test, report)))
+                    {
+                        OnSuiteExecutionCancelledEvent(new SuiteStatusEventArgs(SuiteStatus.Cancelled));
+                        this.UnloadSimulatorTools(suite, settings);
+                        this.RemoveEventHooksFromTestRunner();
+                        return null;
+                    }
                 }
 
-                //Actual Run
-                CompositeTestReport report = _testRunner.RunTest(test, settings);
+                //Finish of test-suite
+                OnSuiteExecutionCompletedEvent(
+                    new SuiteStatusEventArgs(testSuiteReport.SuiteStatus, null, null, testSuiteReport));
 
-                testSuiteReport.StoreReport(report);
+                this.UnloadSimulatorTools(suite, settings);
+                this.RemoveEventHooksFromTestRunner();
 
-                if (OnTestExecutionCompletedEvent(
-                    new SuiteStatusEventArgs(testSuiteReport.SuiteStatus, test, report)))
-                {
-                    OnSuiteExecutionCancelledEvent(new SuiteStatusEventArgs(SuiteStatus.Cancelled));
-                    this.UnloadSimulatorTools(suite, settings);
-                    this.RemoveEventHooksFromTestRunner();
-                    return null;
-                }
+                return testSuiteReport;
             }
-
-            //Finish of test-suite
-            OnSuiteExecutionCompletedEvent(
-                new SuiteStatusEventArgs(testSuiteReport.SuiteStatus, null, null, testSuiteReport));
-
-            this.UnloadSimulatorTools(suite, settings);
-            this.RemoveEventHooksFromTestRunner();
-
-            return testSuiteReport;
+            catch
+            {
+                this.UnloadSimulatorTools(suite, settings);
+                this.RemoveEventHooksFromTestRunner();
+                throw;
+            }
         }
 
         /// <summary>

@@ -176,9 +176,9 @@ namespace Runner.Core.TestOutputParsers
                 {
                     foreach (TestCaseReport caseReport in testReport.TestCaseReports) if (caseReport.Status == status)
                     {
-                        // With no tag given, a case's own tag is compared in lower case with
-                        // itself, so cases with mixed-case tags are left out.
-                        string tagToUse = string.IsNullOrEmpty(tag)? caseReport.Tag : tag;
+                        // With no tag given, a case's own tag is compared with itself; both sides
+                        // are compared in lower case.
+                        string tagToUse = (string.IsNullOrEmpty(tag)? caseReport.Tag : tag)?.ToLower();
                         string tagInUseCheck = caseReport.Tag == null ? null : caseReport.Tag.ToLower();
                         if (tagToUse == tagInUseCheck)
                             failedCases.Add(caseReport);

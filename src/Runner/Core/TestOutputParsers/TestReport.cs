@@ -237,9 +237,10 @@ namespace Runner.Core.TestOutputParsers
                         return this.TestCaseReports[i];
 
                     // A timed-out entry copies the previous case's function name, so the first
-                    // match above usually returns the completed case rather than the timed-out
-                    // one; this branch covers a timed-out entry whose function name was changed.
-                    if (i > 0 && this.TestCaseReports[i].Status == TestCaseStatus.Timedout && this.TestCaseReports[i].Message == "Timedout after '" + this.TestCaseReports[i - 1].TestFunction + "'")
+                    // match above returns the completed case; a case that no entry names, such as
+                    // the one that hung, gets the timed-out entry.
+                    if (i > 0 && this.TestCaseReports[i].Status == TestCaseStatus.Timedout && this.TestCaseReports[i].Message == "Timedout after '" + this.TestCaseReports[i - 1].TestFunction + "'"
+                        && Array.FindIndex(this.TestCaseReports, i + 1, r => r.TestFunction == testCase) < 0)
                         return this.TestCaseReports[i];
                 }
             }

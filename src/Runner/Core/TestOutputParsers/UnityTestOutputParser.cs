@@ -88,11 +88,11 @@ namespace Runner.Core.TestOutputParsers
         private TestCaseReport ParseUnityTestCaseFromLine(string line)
         {
             var report = new TestCaseReport();
-            // Field splitting happens outside the try, so only failures while filling fields are
-            // turned into the damaged-format exception.
-            string[] testFunctionBreakDown = GetTestCaseFieldElements(line);
+            // Failures while splitting or filling the fields are turned into the damaged-format
+            // exception.
             try
             {
+                string[] testFunctionBreakDown = GetTestCaseFieldElements(line);
                 report = FillTestCaseReport(report, testFunctionBreakDown);
             }
             catch (Exception)
@@ -158,8 +158,9 @@ namespace Runner.Core.TestOutputParsers
             // Keeps a drive-letter path such as "C:/src/t.c" as one field by cutting at the first
             // ':' after the ":/" instead of at the drive colon.
             int index = line.IndexOf(":/");
-            // Index 0 is excluded, so a line starting with ":/" is split plainly on every ':'.
-            if (index > 0)
+            // Index 0 is excluded, so a line starting with ":/" is split plainly on every ':', and
+            // so is a line whose first ':' is not the one before the '/', as in a message's address.
+            if (index > 0 && index == line.IndexOf(':'))
             {
                 List<string> tokens = new List<string>();
                 int pos = line.IndexOf(':', index + 1);
@@ -181,6 +182,9 @@ namespace Runner.Core.TestOutputParsers
             //descriptions are not needed to be reported for the summary
             //let us just skip this section.
             int startOfLine = SkipTestCasesSegment(lines);
+            // Output cut off before the summary or the result line is damaged.
+            if (startOfLine + 1 >= lines.Length)
+                throw new ArgumentException(_inputDamagedExceptionMessage);
 
             //read summary report.
             testReport = ParseTestSummaryReport(lines[startOfLine], testReport);
@@ -233,8 +237,7 @@ namespace Runner.Core.TestOutputParsers
             {
                 throw new ArgumentException(_inputDamagedExceptionMessage);
             }
-            // Labels are checked after the numbers, so fewer than six tokens throws an index
-            // exception here instead of the damaged-format exception.
+            // Labels are checked after the numbers; fewer than six tokens are damaged too.
             if (SummaryReportLabelsAreDamaged(tokens))
                 throw new ArgumentException(_inputDamagedExceptionMessage);
 
@@ -243,7 +246,7 @@ namespace Runner.Core.TestOutputParsers
 
         private static bool SummaryReportLabelsAreDamaged(string[] tokens)
         {
-            return !string.Equals(tokens[1], "Tests") || !string.Equals(tokens[3], "Failures") || !string.Equals(tokens[5], "Ignored");
+            return tokens.Length < 6 || !string.Equals(tokens[1], "Tests") || !string.Equals(tokens[3], "Failures") || !string.Equals(tokens[5], "Ignored");
         }
 
         private static int SkipTestCasesSegment(string[] lines)
