@@ -146,9 +146,10 @@ namespace Runner.Tests
                 try { ProgramRun.Start(workspace.Project(), "--xml_report=" + report); }
                 finally { CultureInfo.CurrentCulture = culture; }
 
-                var times   = XDocument.Load(report).Descendants().Select(e => e.Attribute("time")).Where(t => t != null && t.Parent.Name != "test-results");
+                var xml     = XDocument.Load(report);
+                var times   = xml.Descendants().Select(e => e.Attribute("time")).Where(t => t != null && t.Parent.Name != "test-results");
                 Assert.All(times, t => Assert.True(double.TryParse(t.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out _), t.Value));
-                var project = XDocument.Load(report).Root.Element("test-suite").Element("results").Element("test-suite");
+                var project = xml.Root.Element("test-suite").Element("results").Element("test-suite");
                 var target  = Suites(project).Single();
                 Assert.Equal("Demo Host", project.Attribute("name").Value + " " + target.Attribute("name").Value);
                 var testA   = Suites(target).Single(s => s.Attribute("name").Value == "test_a");
