@@ -13,7 +13,7 @@ namespace BelreNor
         private string      _sourcePath;
         private string      _unityFrameworkPath;
         private string      _testFilePath;
-        private string      _outPutPath;
+        private string      _outputPath;
 
         private string[]    _sourceFileList;
         private string[]    _testFileList;
@@ -61,11 +61,11 @@ namespace BelreNor
 
         public string OutputPath
         {
-            get { return _outPutPath; }
+            get { return _outputPath; }
             set
             {
                 if (value == null)      throw new ArgumentException("No Path Provided");
-                if (_directory.Exists(value)) _outPutPath = value;
+                if (_directory.Exists(value)) _outputPath = value;
                 else throw new ArgumentException("Path not found");
             }
         }

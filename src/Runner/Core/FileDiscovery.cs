@@ -15,9 +15,9 @@ namespace Runner.Core
 		/// </summary>
 		static SystemInterface.IO.IDirectory _directory;
 
-		public FileDiscovery(IDirectory injectedDirecotry)
+		public FileDiscovery(IDirectory injectedDirectory)
 		{
-			_directory = injectedDirecotry;
+			_directory = injectedDirectory;
 		}
 
 		public string[] FindFiles(string rootpath, string patternForFile, string extension)

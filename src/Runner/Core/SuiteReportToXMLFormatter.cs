@@ -353,8 +353,8 @@ namespace Runner.Core
             xmlReport.Add("<!--Test Cases marked [g] represent cases run on ghost-->");
             xmlReport.Add("<!--Test Cases marked [s] represent cases run on simulator-->");
             string node = "<test-results time=\"{0}\" ";
-            string guiInfo = string.Format(node, suiteReport.ExeuctionDateTimeStamp.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
-            guiInfo += string.Format("date=\"{0}\" ", suiteReport.ExeuctionDateTimeStamp.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            string guiInfo = string.Format(node, suiteReport.ExecutionDateTimeStamp.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
+            guiInfo += string.Format("date=\"{0}\" ", suiteReport.ExecutionDateTimeStamp.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             // Ignored count fills both ignored and not-run, failures include timeouts, and
             // inconclusive takes the unknown count.
             guiInfo += string.Format("invalid=\"0\" skipped=\"0\" ignored=\"{0}\" inconclusive=\"{1}\" not-run=\"{0}\" failures=\"{2}\" errors=\"{3}\" total=\"{4}\" ",

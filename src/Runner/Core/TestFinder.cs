@@ -16,16 +16,16 @@ namespace Runner.Core
 		#region Members
 
 		SystemInterface.IO.IFile _file;
-		IFileGlobber _glober;
+		IFileGlobber _globber;
 		
 		#endregion
 
 		#region Constructors
 
-		public TestFinder(SystemInterface.IO.IFile file, IFileGlobber glober)
+		public TestFinder(SystemInterface.IO.IFile file, IFileGlobber globber)
 		{
 			_file = file;
-			_glober = glober;
+			_globber = globber;
 		}
 
 		#endregion
@@ -101,9 +101,9 @@ namespace Runner.Core
 			foreach (var test in suite.Tests)
 				namespaces_of_expected_tests.Add("root" + test.NameSpace);
 
-			var files_found_from_globbing = _glober.ResolveFiles(namespaces_of_expected_tests.ToArray(), criteria.Glob, "root", true);
+			var files_found_from_globbing = _globber.ResolveFiles(namespaces_of_expected_tests.ToArray(), criteria.Glob, "root", true);
 
-			List<Test> tests_found_from_globing = new List<Test>();
+			List<Test> tests_found_from_globbing = new List<Test>();
 
 			foreach(var file in files_found_from_globbing)
 			{
@@ -114,13 +114,13 @@ namespace Runner.Core
 				{
 					if(test.NameSpace == normalized_namespace)
 					{
-						tests_found_from_globing.Add(test);
+						tests_found_from_globbing.Add(test);
 						break;
 					}
 				}
 			}
 
-			return tests_found_from_globing;
+			return tests_found_from_globbing;
 		}
 		
 		private static List<Test> filter_tests_as_per_tvp_scope(ProjectInfo project, TestSuite suite, FilterCriteria criteria)

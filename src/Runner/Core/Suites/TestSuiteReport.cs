@@ -151,7 +151,7 @@ namespace Runner.Core.Suites
             }
         }
 
-        public DateTime ExeuctionDateTimeStamp { get; set; }
+        public DateTime ExecutionDateTimeStamp { get; set; }
         public string ProjectName { get; set; }
 
         public TestSuiteReport()

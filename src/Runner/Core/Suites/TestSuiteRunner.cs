@@ -88,7 +88,7 @@ namespace Runner.Core.Suites
             //Start of test-suite
             TestSuiteReport testSuiteReport = new TestSuiteReport();
 
-            testSuiteReport.ExeuctionDateTimeStamp = DateTime.Now;
+            testSuiteReport.ExecutionDateTimeStamp = DateTime.Now;
             testSuiteReport.ProjectName = suite.ProjectName;
 
             // Cancelling here happens before hooks are added or tools loaded; the cleanup calls

@@ -172,13 +172,13 @@ namespace Runner.Core.TestOutputParsers
         {
             get
             {
-                int unkownCases = 0;
+                int unknownCases = 0;
 
                 if (TestCaseReports != null)
                     foreach (var ttf in TestCaseReports)
                         if (ttf.Status == TestCaseStatus.Unknown)
-                            unkownCases++;
-                return unkownCases;
+                            unknownCases++;
+                return unknownCases;
             }
         }
 
