@@ -49,7 +49,7 @@ namespace BelreNor
 
             foreach (var file in files)
             {
-                bool flag               = true;
+                bool inOrder            = true;
                 var filename            = file.Trim(" \\".ToCharArray()).ToLower();
 
                 if (!filename.StartsWith(root)) continue;
@@ -69,15 +69,15 @@ namespace BelreNor
 
                     // Each segment must occur at or after the previous match position; "a*b" fails
                     // on "ba".
-                    for (int i = 0; (i < globSplits.Length) & flag; i++)
+                    for (int i = 0; (i < globSplits.Length) & inOrder; i++)
                     {
                         if (globSplits[i] == @"\") continue;
                                     next    = filename.IndexOf(globSplits[i], (index < 0) ? 0 : index);
-                        if (next <  index || next == -1) flag    = false;
+                        if (next <  index || next == -1) inOrder = false;
                                     index   = next;
                     }
 
-                    if (!flag) continue;
+                    if (!inOrder) continue;
                     if (!originalGlob.StartsWith("*") && 
                         !filename.StartsWith(lookFor)) continue;
                     if (!originalGlob.EndsWith("*") && 

@@ -217,26 +217,26 @@ namespace Runner.CUI
         private void PrintFailureSummary(ITestSuiteReadableReport suitReport)
         {
             _console.WriteLine("Failures:"); _console.WriteLine("");
-            foreach (CompositeTestReport reports in suitReport.Reports)
+            foreach (CompositeTestReport report in suitReport.Reports)
             {
-                if (reports.CompositeStatus != CompositeTestStatus.Passed)
+                if (report.CompositeStatus != CompositeTestStatus.Passed)
                 {
-                    string nameSpace    = reports.NameSpace.Replace('\\', '.');
-                    if (reports.CompositeStatus != CompositeTestStatus.Ignored)
+                    string nameSpace    = report.NameSpace.Replace('\\', '.');
+                    if (report.CompositeStatus != CompositeTestStatus.Ignored)
                     {
                         TotalTestsFailedCount++;
                         _console.WriteLine(nameSpace + " :");
                     }
                     else _console.Write(nameSpace + " " + ": IGNORED");
 
-                    foreach (var testCaseFailure in reports.GetCases(TestCaseStatus.Failed, null))
+                    foreach (var testCaseFailure in report.GetCases(TestCaseStatus.Failed, null))
                     {
                         var output      = testCaseFailure.FileName + "(" + testCaseFailure.LineNumber + "):" +
                                           testCaseFailure.TestFunction + " : " + testCaseFailure.Message;
                         _console.WriteLine("    " + output);
                     }
 
-                    foreach (var timedoutCase in reports.GetCases(TestCaseStatus.Timedout, null))
+                    foreach (var timedoutCase in report.GetCases(TestCaseStatus.Timedout, null))
                     {
                         var output  = timedoutCase.FileName + "(" + timedoutCase.LineNumber + "):" +
                                       timedoutCase.TestFunction + " : " + timedoutCase.Message;
@@ -260,20 +260,20 @@ namespace Runner.CUI
         /// </summary>
         private void PrintStats(ITestSuiteReadableReport suitReport, TimeSpan timeConsumed)
         {
-            string Ignored      = suitReport.TotalIgnoredCases  .ToString().PadRight(5);
-            string Passed       = suitReport.TotalRuns          .ToString().PadRight(4);
+            string ignored      = suitReport.TotalIgnoredCases  .ToString().PadRight(5);
+            string runs         = suitReport.TotalRuns          .ToString().PadRight(4);
             string failed       = suitReport.TotalFailed        .ToString().PadRight(5);
-            string Timedout     = suitReport.TotalTimedout      .ToString().PadRight(4);
-            string Inconclusive = suitReport.TotalInconclusive  .ToString().PadRight(5);
-            string Run          = "Run      : " + Passed    + " Failures     : " + failed;
-            string timedout     = "Timedout : " + Timedout  + " Inconclusive : " + Inconclusive;
+            string timedout     = suitReport.TotalTimedout      .ToString().PadRight(4);
+            string inconclusive = suitReport.TotalInconclusive  .ToString().PadRight(5);
+            string runLine      = "Run      : " + runs      + " Failures     : " + failed;
+            string timedoutLine = "Timedout : " + timedout  + " Inconclusive : " + inconclusive;
 
             _console.WriteLine("");_console.WriteLine("");
             // Prints the buffered progress string that SuiteRunnerEventHandler built while tool
             // logging was on.
             if (_ToolLogEnabled) {_console.WriteLine(_TestsProgress); _console.WriteLine("");_console.WriteLine("");}
-            _console.Write(Run); _console.WriteLine("Ignored : " + Ignored);
-            _console.Write(timedout); _console.WriteLine("Time    : " + timeConsumed);
+            _console.Write(runLine); _console.WriteLine("Ignored : " + ignored);
+            _console.Write(timedoutLine); _console.WriteLine("Time    : " + timeConsumed);
             _console.WriteLine("");
         }
 

@@ -96,14 +96,14 @@ namespace Runner.Core
             CompositeTestReport composite = FindTestReport(suiteReport, namespaceLabel);
             // The ghost report and the altered simulator report fill the [g] and [s] rows; a
             // runner that did not run just adds no rows.
-            TestReport test_report = composite.GetReport("ghost");
-            TestReport test_report_raw = composite.GetReport("simulator");
+            TestReport ghost_report = composite.GetReport("ghost");
+            TestReport simulator_report = composite.GetReport("simulator");
             TimeSpan timeSpent = composite.TimeConsumed;
             // The same average time is given to every case. With 4 s over 8 cases each gets 0.5;
             // with zero cases the division gives NaN.
             double timeTakenByEachTestCase = timeSpent.TotalSeconds / composite.TotalCases;
-            xmlReports.AddRange(ConvertEachTestCaseNodeToXML(projectStructure, test_report, tab, namespaceLabel, timeTakenByEachTestCase, "[g] "));
-            xmlReports.AddRange(ConvertEachTestCaseNodeToXML(projectStructure, test_report_raw, tab, namespaceLabel, timeTakenByEachTestCase, "[s] "));
+            xmlReports.AddRange(ConvertEachTestCaseNodeToXML(projectStructure, ghost_report, tab, namespaceLabel, timeTakenByEachTestCase, "[g] "));
+            xmlReports.AddRange(ConvertEachTestCaseNodeToXML(projectStructure, simulator_report, tab, namespaceLabel, timeTakenByEachTestCase, "[s] "));
         }
 
         /// <summary>

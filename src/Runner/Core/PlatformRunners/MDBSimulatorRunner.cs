@@ -22,7 +22,7 @@ namespace Runner.Core.PlatformRunners
         /// Set when the "running" echo is seen, and used to ignore breakpoint or running lines
         /// outside an active run.
         /// </summary>
-        private bool _notAlreadyRunning = false;
+        private bool _alreadyRunning = false;
         /// <summary>
         /// Guards the tool output, which the reader thread fills and RunTest copies on a timeout.
         /// </summary>
@@ -198,21 +198,21 @@ namespace Runner.Core.PlatformRunners
             foreach (string line in _CollectedTestOutputFromTool)
             {
                 string newString = line;
-                int hexPosition;
+                int outputStart;
                 if (newString.Contains("{{{{!@#$"))
                 {
-                    hexPosition = newString.IndexOf("{{{{!@#$") + 8;
+                    outputStart = newString.IndexOf("{{{{!@#$") + 8;
                     bCapturingProgramOutput = true;
-                    newString = newString.Substring(hexPosition, newString.Length - hexPosition);
+                    newString = newString.Substring(outputStart, newString.Length - outputStart);
                     if (String.IsNullOrEmpty(newString) || String.IsNullOrWhiteSpace(newString))
                     {
                         continue;
                     }
                 }
-                int hexPosition1 = newString.IndexOf("$#@!}}");
-                if (hexPosition1 > -1)
+                int endMarkerPosition = newString.IndexOf("$#@!}}");
+                if (endMarkerPosition > -1)
                 {
-                    newString = newString.Substring(0, hexPosition1);
+                    newString = newString.Substring(0, endMarkerPosition);
                     programOutput.Add(newString);
                     break;
                 }
@@ -247,7 +247,7 @@ namespace Runner.Core.PlatformRunners
                 InputStream.WriteLine("halt");
                 // The flags are reset so late output from this aborted run is not treated as a new
                 // run.
-                _notAlreadyRunning = false;
+                _alreadyRunning = false;
                 _TestIsRunning = false;
                 return false;
             }
@@ -326,18 +326,18 @@ namespace Runner.Core.PlatformRunners
                     OnToolOutputReceivedEvent(data);
                     if (data.ToLower().Contains("content/mplab/pluginboardsupport.xml"))
                         _CommandCompleted = true;
-                    else if ((data.ToLower().Contains(">running") || (data.ToLower().Contains("running")) && _ToolOutput[_ToolOutput.Count - 1] == ">") && !_notAlreadyRunning)
+                    else if ((data.ToLower().Contains(">running") || (data.ToLower().Contains("running")) && _ToolOutput[_ToolOutput.Count - 1] == ">") && !_alreadyRunning)
                     {
                         _ToolOutput = new List<string>();
-                        _notAlreadyRunning = true;
+                        _alreadyRunning = true;
                         _TestDidRun = true;
                     }
-                    else if (data.ToLower().Contains("single breakpoint: @0x") && _notAlreadyRunning)
+                    else if (data.ToLower().Contains("single breakpoint: @0x") && _alreadyRunning)
                     {
                         _CollectedTestOutputFromTool = new List<string>(_ToolOutput.Count);
                         _CollectedTestOutputFromTool.AddRange(_ToolOutput);
                         InputStream.WriteLine("halt");
-                        _notAlreadyRunning = false;
+                        _alreadyRunning = false;
                         _TestIsRunning = false;
                     }
                     // IMPORTANT: there is a bug in mdb uart printing handling which breaks a line into two parts when printing after 64 characters

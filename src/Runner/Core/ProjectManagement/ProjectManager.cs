@@ -150,14 +150,14 @@ namespace Runner.Core.ProjectManagement
 
         private void CreateTestImagesForNatives(BelreNor.TestFixtures.ProjectInfo projectInfo, List<Test> tests, TargetInfo target, ISimulatorRunner simulatorRunner, List<string> natives)
         {
-            foreach (string commonExe in natives)
-                tests.Add(CreateTest(projectInfo.Name, target, null, simulatorRunner, commonExe));
+            foreach (string native in natives)
+                tests.Add(CreateTest(projectInfo.Name, target, null, simulatorRunner, native));
         }
 
         private void CreateTestImagesForGhosts(BelreNor.TestFixtures.ProjectInfo projectInfo, List<Test> tests, TargetInfo target, IPlatformRunner ghostRunner, List<string> ghosts)
         {
-            foreach (string commonExe in ghosts)
-                tests.Add(CreateTest(projectInfo.Name, target, ghostRunner, null, commonExe));
+            foreach (string ghost in ghosts)
+                tests.Add(CreateTest(projectInfo.Name, target, ghostRunner, null, ghost));
         }
 
         /// <summary>
@@ -250,7 +250,7 @@ namespace Runner.Core.ProjectManagement
             // Expectations must be filled before test cases, which are read from them.
             Populate_Expectations(testFileFullName, test);
             Populate_TestCases(testFileFullName, test);
-            Deduct_Namespace(projectName, target, testFileFullName, test);
+            Deduce_Namespace(projectName, target, testFileFullName, test);
             return test;
         }
 
@@ -270,7 +270,7 @@ namespace Runner.Core.ProjectManagement
         /// The namespace is project.target.relative, with separators trimmed so an empty part
         /// leaves no leading or trailing separator.
         /// </summary>
-        private static void Deduct_Namespace(string projectName, TargetInfo target, string testFileFullName, Test test)
+        private static void Deduce_Namespace(string projectName, TargetInfo target, string testFileFullName, Test test)
         {
             string relativeNameSpace = ExtractNamespaceFromFilePath(target, testFileFullName);
             test.RelativeNameSpace = relativeNameSpace;

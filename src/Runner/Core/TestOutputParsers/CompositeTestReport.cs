@@ -169,7 +169,7 @@ namespace Runner.Core.TestOutputParsers
         public TestCaseReport[] GetCases(TestCaseStatus status, string tag)
         {
             TestReport[] individualReports = IndividualReports;
-            List<TestCaseReport> failedCases = new List<TestCaseReport>();
+            List<TestCaseReport> cases = new List<TestCaseReport>();
             if (individualReports != null)
             {
                 foreach (TestReport testReport in individualReports) if (testReport.TestCaseReports != null)
@@ -179,13 +179,13 @@ namespace Runner.Core.TestOutputParsers
                         // With no tag given, a case's own tag is compared with itself; both sides
                         // are compared in lower case.
                         string tagToUse = (string.IsNullOrEmpty(tag)? caseReport.Tag : tag)?.ToLower();
-                        string tagInUseCheck = caseReport.Tag == null ? null : caseReport.Tag.ToLower();
-                        if (tagToUse == tagInUseCheck)
-                            failedCases.Add(caseReport);
+                        string caseTag = caseReport.Tag == null ? null : caseReport.Tag.ToLower();
+                        if (tagToUse == caseTag)
+                            cases.Add(caseReport);
                     }
                 }
             }
-            return failedCases.ToArray();
+            return cases.ToArray();
         }
 
         public TestCaseStatus GetCompositeTestCaseStatus(string testCase)

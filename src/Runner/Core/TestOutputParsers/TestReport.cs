@@ -87,8 +87,8 @@ namespace Runner.Core.TestOutputParsers
                 // this setter runs keep their own tag.
                 if (this.TestCaseReports != null)
                 {
-                    foreach (TestCaseReport ttf in this.TestCaseReports)
-                        ttf.Tag = value;
+                    foreach (TestCaseReport caseReport in this.TestCaseReports)
+                        caseReport.Tag = value;
                 }
                 _tag = value;
             }
@@ -107,9 +107,9 @@ namespace Runner.Core.TestOutputParsers
                 List<TestCaseReport> failedReports = new List<TestCaseReport>();
                 if (TestCaseReports != null && TestCaseReports.Length != 0)
                 {
-                    foreach (var ttf in TestCaseReports)
-                        if (ttf.Status == TestCaseStatus.Failed)
-                            failedReports.Add(ttf);
+                    foreach (var caseReport in TestCaseReports)
+                        if (caseReport.Status == TestCaseStatus.Failed)
+                            failedReports.Add(caseReport);
                 }
                 return failedReports.ToArray();
             }
@@ -121,9 +121,9 @@ namespace Runner.Core.TestOutputParsers
                 List<TestCaseReport> ignoredReports = new List<TestCaseReport>();
                 if (TestCaseReports != null && TestCaseReports.Length != 0)
                 {
-                    foreach (var ttf in TestCaseReports)
-                        if (ttf.Status == TestCaseStatus.Ignored)
-                            ignoredReports.Add(ttf);
+                    foreach (var caseReport in TestCaseReports)
+                        if (caseReport.Status == TestCaseStatus.Ignored)
+                            ignoredReports.Add(caseReport);
                 }
                 return ignoredReports.ToArray();
             }
@@ -147,8 +147,8 @@ namespace Runner.Core.TestOutputParsers
 
                 if (TestCaseReports != null)
                 {
-                    foreach (var ttf in TestCaseReports)
-                        if (ttf.Status == TestCaseStatus.Passed || ttf.Status == TestCaseStatus.Failed || ttf.Status == TestCaseStatus.Timedout)
+                    foreach (var caseReport in TestCaseReports)
+                        if (caseReport.Status == TestCaseStatus.Passed || caseReport.Status == TestCaseStatus.Failed || caseReport.Status == TestCaseStatus.Timedout)
                             totalCaseRuns++;
                 }
                 return totalCaseRuns;
@@ -175,8 +175,8 @@ namespace Runner.Core.TestOutputParsers
                 int unknownCases = 0;
 
                 if (TestCaseReports != null)
-                    foreach (var ttf in TestCaseReports)
-                        if (ttf.Status == TestCaseStatus.Unknown)
+                    foreach (var caseReport in TestCaseReports)
+                        if (caseReport.Status == TestCaseStatus.Unknown)
                             unknownCases++;
                 return unknownCases;
             }
@@ -210,10 +210,10 @@ namespace Runner.Core.TestOutputParsers
             this.ExecutableName = report.ExecutableName;
             if (report.TestCaseReports != null)
             {
-                List<TestCaseReport> ttfRep = new List<TestCaseReport>(report.TestCaseReports.Length);
-                foreach (var ttfRp in report.TestCaseReports)
-                    ttfRep.Add(ttfRp);
-                this.TestCaseReports = ttfRep.ToArray();
+                List<TestCaseReport> caseReports = new List<TestCaseReport>(report.TestCaseReports.Length);
+                foreach (var caseReport in report.TestCaseReports)
+                    caseReports.Add(caseReport);
+                this.TestCaseReports = caseReports.ToArray();
             }
             if (report.TestSummary != null)
                 this.TestSummary = new TestSummary(report.TestSummary.CasesRun, report.TestSummary.CasesFailed, report.TestSummary.CasesIgnored);

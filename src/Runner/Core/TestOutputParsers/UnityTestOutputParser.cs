@@ -46,9 +46,9 @@ namespace Runner.Core.TestOutputParsers
         private void CheckReport(ref TestReport report)
         {
             uint passed = 0;
-            foreach (var ttf in report.TestCaseReports)
+            foreach (var caseReport in report.TestCaseReports)
             {
-                if (ttf.Status == TestCaseStatus.Passed)
+                if (caseReport.Status == TestCaseStatus.Passed)
                     passed++;
             }
             if (TestReportNumbersDontAdd(ref report, passed))
@@ -63,7 +63,7 @@ namespace Runner.Core.TestOutputParsers
 
         private TestCaseReport[] ParseUnityTestCases(string[] lines)
         {
-            //Keep adding ttfs as much as the lines follow the test case pattern.
+            //Keep adding case reports as much as the lines follow the test case pattern.
             var reports = new List<TestCaseReport>();
             // Stops at the first "-----" line; blank lines before it are skipped and every other
             // line must parse as a test case or the whole parse throws.
@@ -281,12 +281,12 @@ namespace Runner.Core.TestOutputParsers
 
             ParseReportsForProperlyExecutedCases(testOutput, testCaseReports);
 
-            //fake the timedout ttf
+            //fake the timedout case report
             var timedout = GenerateCaseReportForTimedOutCase(testExecutableName, testCaseReports);
 
             testCaseReports.Add(timedout);
 
-            //now we have all the ttfs, now attempt to produce a test report.
+            //now we have all the case reports, now attempt to produce a test report.
             TestReport report = new TestReport(testExecutableName);
 
             report.TestCaseReports = testCaseReports.ToArray();
@@ -306,8 +306,8 @@ namespace Runner.Core.TestOutputParsers
             {
                 try
                 {
-                    var tf = ParseUnityTestCaseFromLine(testOutputLine);
-                    testCaseReports.Add(tf);
+                    var caseReport = ParseUnityTestCaseFromLine(testOutputLine);
+                    testCaseReports.Add(caseReport);
                 }
                 catch
                 {
@@ -325,7 +325,7 @@ namespace Runner.Core.TestOutputParsers
             TestCaseReport testCaseReport = new TestCaseReport();
             if (testCaseReports.Count > 0)
             {
-                //generate the timedout ttf report from the last ttf.
+                //generate the timedout case report from the last case report.
                 TestCaseReport lastCompletedCase = testCaseReports[testCaseReports.Count - 1];
                 testCaseReport.FileName = lastCompletedCase.FileName;
                 testCaseReport.LineNumber = lastCompletedCase.LineNumber;
@@ -334,7 +334,7 @@ namespace Runner.Core.TestOutputParsers
             }
             else
             {
-                //here we don't have ttfs in the output
+                //here we don't have case reports in the output
                 string filepath = System.IO.Path.GetDirectoryName(testExecutableName);
                 string filename = System.IO.Path.GetFileNameWithoutExtension(testExecutableName) + ".c";
                 testCaseReport.FileName = System.IO.Path.Combine(filepath, filename);
