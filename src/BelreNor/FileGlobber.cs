@@ -59,7 +59,7 @@ namespace BelreNor
                 if (root != string.Empty)   filename = filename.Substring(root.Length).Replace(@"\\", @"\");
                 filename                = Path.GetDirectoryName     (filename) + @"\" + 
                                           Path.GetFileNameWithoutExtension(filename);
-                filename                = filename.Trim(@"\"[0]).ToLower();
+                filename                = filename.Trim('\\').ToLower();
 
 
                 if (globSplits.Length > 1)

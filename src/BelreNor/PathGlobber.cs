@@ -93,8 +93,7 @@ namespace BelreNor
             foreach (var path in paths)
                 buffer.Add(path.Replace("/", @"\").Replace(@"\\", @"\"));
 
-            paths      = buffer.ToArray();
-            return paths;
+            return buffer.ToArray();
         }
 
         /// <summary>

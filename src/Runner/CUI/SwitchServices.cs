@@ -148,8 +148,7 @@ namespace Runner.CUI
         private TestSuite FilterSuite(FilterCriteria criteria, BelreNor.TestFixtures.ProjectInfo project)
         {
             var totalSuite  = _projectManager.CreateMasterSuite(project);
-            var filtered    = _finder.FilterTests(project, totalSuite, criteria);
-            return filtered;
+            return _finder.FilterTests(project, totalSuite, criteria);
         }
 
         private static FilterCriteria CreateFilterCriteria(Dictionary<string, string[]> switches)
@@ -221,7 +220,7 @@ namespace Runner.CUI
             {
                 if (report.CompositeStatus != CompositeTestStatus.Passed)
                 {
-                    string nameSpace    = report.NameSpace.Replace('\\', '.');
+                    string nameSpace    = report.NameSpace.Replace(Test.NameSpaceSeperator, '.');
                     if (report.CompositeStatus != CompositeTestStatus.Ignored)
                     {
                         TotalTestsFailedCount++;

@@ -116,7 +116,7 @@ namespace Runner.Core
             // Labels are joined with a backslash, for example "A" then "B" gives "A\B"; the root
             // node gives just its own name.
             if (namespaceLabel != string.Empty)
-                namespaceLabel = namespaceLabel + "\\" + projectStructure.Name;
+                namespaceLabel = namespaceLabel + Test.NameSpaceSeperator + projectStructure.Name;
             else
                 namespaceLabel = projectStructure.Name;
             return namespaceLabel;
@@ -352,15 +352,14 @@ namespace Runner.Core
             xmlReport.Add("<!--This file represents the results of running a test suite.-->");            
             xmlReport.Add("<!--Test Cases marked [g] represent cases run on ghost-->");
             xmlReport.Add("<!--Test Cases marked [s] represent cases run on simulator-->");
-            string node = "<test-results time=\"{0}\" ";
-            string guiInfo = string.Format(node, suiteReport.ExecutionDateTimeStamp.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
+            string guiInfo = string.Format("<test-results time=\"{0}\" ", suiteReport.ExecutionDateTimeStamp.ToString("HH:mm:ss", CultureInfo.InvariantCulture));
             guiInfo += string.Format("date=\"{0}\" ", suiteReport.ExecutionDateTimeStamp.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             // Ignored count fills both ignored and not-run, failures include timeouts, and
             // inconclusive takes the unknown count.
             guiInfo += string.Format("invalid=\"0\" skipped=\"0\" ignored=\"{0}\" inconclusive=\"{1}\" not-run=\"{0}\" failures=\"{2}\" errors=\"{3}\" total=\"{4}\" ",
                 suiteReport.TotalIgnoredCases, suiteReport.TotalUnknownCases, suiteReport.TotalFailedCases + suiteReport.TotalTimedout,
                 suiteReport.TotalInconclusive, suiteReport.TotalCases);            
-            guiInfo += "name=\"" + (suiteReport.ProjectName) + "\">";
+            guiInfo += "name=\"" + suiteReport.ProjectName + "\">";
             xmlReport.Add(guiInfo);
             // Fixed nunit and clr versions are written so that NUnit result readers accept the
             // file; the other values come from the local machine.

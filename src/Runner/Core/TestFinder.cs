@@ -156,9 +156,6 @@ namespace Runner.Core
 			if (!string.IsNullOrEmpty(criteria.RelativeNamespace))
 			{
 				// to remove the loose leading and trailing slashes
-				var normalizedNamespace = criteria.RelativeNamespace.ToLower()
-					.Trim(Test.NameSpaceSeperator);
-
 				relativeNameSpacesToFilter
 					.AddRange(criteria.RelativeNamespace.ToLower()
 						.Split(new[] { ';', ' ' }, StringSplitOptions.RemoveEmptyEntries)

@@ -160,8 +160,7 @@ namespace Runner.Core.PlatformRunners
                 throw new InvalidOperationException("'MDB': tool not loaded.");
             SwitchToCPU(toolOptions.CPU);
             LoadProgram(file, toolOptions.CPUFrequency);
-            bool testRan;
-            if (testRan = WaitForResults())
+            if (WaitForResults())
             {
                 ExecutedProperly = true;
                 Timedout = false;
@@ -371,7 +370,7 @@ namespace Runner.Core.PlatformRunners
         protected void OnToolOutputReceivedEvent(string data)
         {
             if (ToolLogEvent != null)
-                ToolLogEvent(this, new ToolLogEventArgs("MDB", data));
+                ToolLogEvent(this, new ToolLogEventArgs(ToolName, data));
         }
         public object CreateToolProperties(Test test)
         {

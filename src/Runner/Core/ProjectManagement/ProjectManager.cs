@@ -207,8 +207,7 @@ namespace Runner.Core.ProjectManagement
         /// </summary>
         private static string GetFullFilenameWithoutExtension(string filename)
         {
-            string fullEntry = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(filename), System.IO.Path.GetFileNameWithoutExtension(filename));
-            return fullEntry;
+            return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(filename), System.IO.Path.GetFileNameWithoutExtension(filename));
         }
 
         private List<String> FindGhostExecutables(TargetInfo target)
@@ -293,10 +292,10 @@ namespace Runner.Core.ProjectManagement
         {
             // The expectations file sits beside the test, named "<path without
             // extension>.expectations".
-            string expectationsFilename = System.IO.Path.Combine(testFileFullName + ".expectations");
+            string expectationsFilename = testFileFullName + ".expectations";
             if (_file.Exists(expectationsFilename))
             {
-                string[] expectations = _file.ReadAllLines(System.IO.Path.Combine(testFileFullName + ".expectations"));
+                string[] expectations = _file.ReadAllLines(expectationsFilename);
                 test.Expectations = TestCaseExpectation.FromStringArray(expectations);
             }
         }

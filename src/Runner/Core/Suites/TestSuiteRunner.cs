@@ -8,7 +8,6 @@ namespace Runner.Core.Suites
     {
         private ITestRunner _testRunner;
         public TestSuiteRunner(ITestRunner testRunner)
-            : base()
         {
             this._testRunner = testRunner;
         }
